@@ -1,0 +1,14 @@
+namespace sydeTro.RevitPlugin.Model.Configuration
+{
+    public class SydetroUserConfiguration
+    {
+        public string UserName { get; set; }
+        /// <summary>
+        /// Password is held as a plain string alongside the user name.
+        /// </summary>
+        public string Password { get; set; }
+        public bool MemoriseUsername { get; set; }
+        public bool MemorisePassword { get; set; }
+    }
+
+}
