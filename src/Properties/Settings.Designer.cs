@@ -24,5 +24,17 @@ namespace sydeTro.RevitPlugin.Properties {
                 this["Username"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8080/")]
+        public string PortalServiceUrl {
+            get {
+                return ((string)(this["PortalServiceUrl"]));
+            }
+            set {
+                this["PortalServiceUrl"] = value;
+            }
+        }
     }
 }

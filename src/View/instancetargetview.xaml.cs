@@ -17,12 +17,12 @@ namespace sydeTro.RevitPlugin.View
         }
 
         /// <summary>
-        /// Only acts when DataContext is an EntityViewModel. A node that is not an Entity sets the
-        /// detail entity to null.
+        /// Only acts when DataContext is an InstanceTargetViewModel. A node that is not an Entity
+        /// sets the detail entity to null.
         /// </summary>
         private void omicron_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            EntityViewModel ctxt = DataContext as EntityViewModel;
+            InstanceTargetViewModel ctxt = DataContext as InstanceTargetViewModel;
             if (ctxt == null)
                 return;
 

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 
-using Nuke.Resources;
 
 using sydeTro.RevitPlugin.MVVM;
 using System.Xml.Serialization;
@@ -44,6 +43,7 @@ namespace sydeTro.RevitPlugin.ViewModel
       layerCount = this.entity.ReferedEntities.Count();
 
       SelectedDetailEntity = entity;
+      selectedTypes.CollectionChanged += (s, e) => HandleTypeSelected();
 
       roAvailableTypesVm = new CollectionViewSource { Source = availableTypeVm }.View;
       roAvailableTypesVm.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));

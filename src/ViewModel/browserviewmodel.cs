@@ -9,7 +9,7 @@ using sydeTro.RevitPlugin.Model.Entities;
 using sydeTro.RevitPlugin.Model.Portals;
 using sydeTro.RevitPlugin.MVVM;
 using sydeTro.RevitPlugin.States;
-using sydeTro.RevitPlugin.States.ApplicationState;
+using static sydeTro.RevitPlugin.States.ApplicationState;
 using Autodesk.Revit.UI;
 using Microsoft.Win32;
 
@@ -18,7 +18,7 @@ namespace sydeTro.RevitPlugin.ViewModel
     internal class BrowserViewModel : ViewModelBase
     {
         private const string PRODUCT_DOWNLOAD_LOCAL_PATH_TEMPLATE = "/Export-Produit-{0}.html";
-        private const string PRODUCT_DOWNLOAD_TRIGGER_LOCALPATH_PIECE = "/Export-Produit-";
+        internal const string PRODUCT_DOWNLOAD_TRIGGER_LOCALPATH_PIECE = "/Export-Produit-";
 
 
         public class DownloadEventArgs : System.EventArgs
@@ -50,7 +50,7 @@ namespace sydeTro.RevitPlugin.ViewModel
         /// The constructor replaces the default addresses with the portal's URL, so home and the
         /// starting page are the same.
         /// </summary>
-        public BrowserViewModel(AccessToken token, Portal portal)
+        public BrowserViewModel(AccessToken token, Model.Portals.Portal portal)
             : base("Rechercher")
         {
             this.token = token.Token;

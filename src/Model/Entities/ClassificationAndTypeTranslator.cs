@@ -15,10 +15,10 @@ namespace sydeTro.RevitPlugin.Model.Entities
     internal static class ClassificationAndTypeTranslator
     {
         /// <summary>
-        /// Accepts the prefix in any letter case, followed only by digits, so dots must be removed
-        /// first.
+        /// Accepts the code with or without the prefix (in any letter case), followed only by
+        /// digits, so dots must be removed first.
         /// </summary>
-        private static Regex rxParseClassification = new Regex(@"^sydeTro:(?<H1>\d+)$", RegexOptions.IgnoreCase);
+        private static Regex rxParseClassification = new Regex(@"^(sydeTro:)?(?<H1>\d+)$", RegexOptions.IgnoreCase);
 
         private static List<Tuple<string, BuiltInCategory>> prefab = new List<Tuple<string, BuiltInCategory>>()
         {

@@ -97,7 +97,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
                     if (string.Equals(inner.type, DatBIMvalueType.xtdString.ToString(), StringComparison.OrdinalIgnoreCase))
                         return inner.Items[0].ToString();
                     if (string.Equals(inner.type, DatBIMvalueType.xtdTime.ToString(), StringComparison.OrdinalIgnoreCase))
-                        return TimeSpan.ParseExact(inner.Items[0].ToString(), "HH:mm:ss", en_US);
+                        return TimeSpan.ParseExact(inner.Items[0].ToString(), @"hh\:mm\:ss", en_US);
                     if (string.Equals(inner.type, DatBIMvalueType.xtdBoolean.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         #region Boolean Properties

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using sydeTro.RevitPlugin.ViewModel.Products.Fragments;
 
 namespace sydeTro.RevitPlugin.ViewModel.Filter
 {

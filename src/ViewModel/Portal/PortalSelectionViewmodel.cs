@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using sydeTro.RevitPlugin.ExternalEvents;
-using sydeTro.RevitPlugin.ExternalEvents.Login;
 using sydeTro.RevitPlugin.MVVM;
 using sydeTro.RevitPlugin.Model.Portals;
 using sydeTro.RevitPlugin.View.Portal;
