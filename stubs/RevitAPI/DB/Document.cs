@@ -72,10 +72,7 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document, string name)
         {
             this.document = document;
-            Name = name;
         }
-
-        public string Name { get; }
 
         public TransactionStatus Start()
         {
@@ -100,8 +97,6 @@ namespace Autodesk.Revit.DB
             document.OpenTransaction = null;
             return status = TransactionStatus.RolledBack;
         }
-
-        public TransactionStatus GetStatus() => status;
 
         /// <summary>
         /// A started transaction that was not committed is rolled back.

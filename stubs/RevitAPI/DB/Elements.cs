@@ -79,7 +79,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly Dictionary<int, Parameter> builtInParameters = new Dictionary<int, Parameter>();
         private Dictionary<string, Parameter> boundParameters = new Dictionary<string, Parameter>(StringComparer.Ordinal);
-        private string name;
+        private readonly string name;
 
         protected Element(Document document, string name, Category category)
         {
@@ -93,11 +93,7 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; internal set; }
         public Category Category { get; }
 
-        public virtual string Name
-        {
-            get => name;
-            set { var old = name; Document.Modify(() => name = old); name = value; }
-        }
+        public string Name => name;
 
         public Parameter get_Parameter(BuiltInParameter parameter) => builtInParameters.TryGetValue((int)parameter, out var found) ? found : null;
 

@@ -318,6 +318,5 @@ namespace Autodesk.Revit.DB
         public object Current => bindings[position].Value;
 
         public bool MoveNext() => ++position < bindings.Count;
-        public void Reset() => position = -1;
     }
 }

@@ -71,18 +71,15 @@ namespace Autodesk.Revit.UI
         public string LongDescription { get; set; }
 
         public void SetContextualHelp(ContextualHelp contextualHelp) => help = contextualHelp;
-        public ContextualHelp GetContextualHelp() => help;
     }
 
     public abstract class RibbonButton : RibbonItem
     {
-        protected RibbonButton(string name, string itemText)
+        protected RibbonButton(string name)
             : base(name)
         {
-            ItemText = itemText;
         }
 
-        public string ItemText { get; set; }
         public ImageSource Image { get; set; }
         public ImageSource LargeImage { get; set; }
     }
@@ -90,7 +87,7 @@ namespace Autodesk.Revit.UI
     public class PushButton : RibbonButton
     {
         internal PushButton(PushButtonData data)
-            : base(data.Name, data.Text)
+            : base(data.Name)
         {
             AssemblyName = data.AssemblyName;
             ClassName = data.ClassName;
