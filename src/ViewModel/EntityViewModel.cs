@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 
-
 using sydeTro.RevitPlugin.MVVM;
 using System.Xml.Serialization;
 

@@ -90,20 +90,15 @@ namespace Autodesk.Revit.DB
             return status = TransactionStatus.Committed;
         }
 
-        public TransactionStatus RollBack()
-        {
-            if (status != TransactionStatus.Started) throw new InvalidOperationException("The transaction is not started.");
-            while (undo.Count > 0) undo.Pop().Invoke();
-            document.OpenTransaction = null;
-            return status = TransactionStatus.RolledBack;
-        }
-
         /// <summary>
         /// A started transaction that was not committed is rolled back.
         /// </summary>
         public void Dispose()
         {
-            if (status == TransactionStatus.Started) RollBack();
+            if (status != TransactionStatus.Started) return;
+            while (undo.Count > 0) undo.Pop().Invoke();
+            document.OpenTransaction = null;
+            status = TransactionStatus.RolledBack;
         }
 
         internal void Record(Action action) => undo.Push(action);

@@ -4,7 +4,6 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory
     {
-        INVALID = -1,
         OST_Walls = -2000101,
         OST_StairsRailing = -2000102,
         OST_Rooms = -2000103,
@@ -31,7 +30,6 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInParameter
     {
-        INVALID = -1,
         FAMILY_HEIGHT_PARAM = -1900001,
         FAMILY_WIDTH_PARAM = -1900002,
         FAMILY_THICKNESS_PARAM = -1900003,
@@ -46,7 +44,6 @@ namespace Autodesk.Revit.DB
         Integer,
         Double,
         String,
-        ElementId,
     }
 
     /// <summary>
@@ -86,7 +83,6 @@ namespace Autodesk.Revit.DB
     public enum EndCapCondition
     {
         NoEndCap,
-        Exterior,
         Interior,
     }
 

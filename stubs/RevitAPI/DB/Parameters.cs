@@ -209,7 +209,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CategorySet : IEnumerable<Category>
+    public class CategorySet
     {
         private readonly List<Category> categories = new List<Category>();
 
@@ -221,23 +221,16 @@ namespace Autodesk.Revit.DB
         }
 
         public bool Contains(Category category) => categories.Contains(category);
-
-        public IEnumerator<Category> GetEnumerator() => categories.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public abstract class Binding
-    {
-    }
-
-    public abstract class ElementBinding : Binding
+    public abstract class ElementBinding
     {
         protected ElementBinding(CategorySet categories)
         {
             Categories = categories;
         }
 
-        public CategorySet Categories { get; set; }
+        public CategorySet Categories { get; }
     }
 
     public class TypeBinding : ElementBinding
@@ -256,7 +249,7 @@ namespace Autodesk.Revit.DB
     public class BindingMap
     {
         private readonly Document document;
-        private readonly List<KeyValuePair<Definition, Binding>> bindings = new List<KeyValuePair<Definition, Binding>>();
+        private readonly List<KeyValuePair<Definition, ElementBinding>> bindings = new List<KeyValuePair<Definition, ElementBinding>>();
 
         internal BindingMap(Document document)
         {
@@ -265,19 +258,19 @@ namespace Autodesk.Revit.DB
 
         public bool Contains(Definition definition) => IndexOf(definition) >= 0;
 
-        public Binding get_Item(Definition definition) => Contains(definition) ? bindings[IndexOf(definition)].Value : null;
+        public ElementBinding get_Item(Definition definition) => Contains(definition) ? bindings[IndexOf(definition)].Value : null;
 
         /// <summary>
         /// False when a definition of that name is already bound.
         /// </summary>
-        public bool Insert(Definition definition, Binding binding)
+        public bool Insert(Definition definition, ElementBinding binding)
         {
             if (Contains(definition)) return false;
             Put(definition, binding);
             return true;
         }
 
-        public bool ReInsert(Definition definition, Binding binding)
+        public bool ReInsert(Definition definition, ElementBinding binding)
         {
             Put(definition, binding);
             return true;
@@ -289,33 +282,32 @@ namespace Autodesk.Revit.DB
         {
             return bindings.Where(X => X.Key.Name == name)
                 .Where(X => (X.Value is TypeBinding) == (element is ElementType))
-                .Where(X => element.Category != null && ((ElementBinding)X.Value).Categories.Contains(element.Category))
+                .Where(X => element.Category != null && X.Value.Categories.Contains(element.Category))
                 .Select(X => X.Key).FirstOrDefault();
         }
 
         private int IndexOf(Definition definition) => bindings.FindIndex(X => X.Key.Name == definition.Name);
 
-        private void Put(Definition definition, Binding binding)
+        private void Put(Definition definition, ElementBinding binding)
         {
             var old = bindings.ToList();
             document.Modify(() => { bindings.Clear(); bindings.AddRange(old); });
             if (Contains(definition)) bindings.RemoveAt(IndexOf(definition));
-            bindings.Add(new KeyValuePair<Definition, Binding>(definition, binding));
+            bindings.Add(new KeyValuePair<Definition, ElementBinding>(definition, binding));
         }
     }
 
     public class DefinitionBindingMapIterator
     {
-        private readonly List<KeyValuePair<Definition, Binding>> bindings;
+        private readonly List<KeyValuePair<Definition, ElementBinding>> bindings;
         private int position = -1;
 
-        internal DefinitionBindingMapIterator(List<KeyValuePair<Definition, Binding>> bindings)
+        internal DefinitionBindingMapIterator(List<KeyValuePair<Definition, ElementBinding>> bindings)
         {
             this.bindings = bindings;
         }
 
         public Definition Key => bindings[position].Key;
-        public object Current => bindings[position].Value;
 
         public bool MoveNext() => ++position < bindings.Count;
     }

@@ -14,9 +14,7 @@ namespace Autodesk.Revit.UI
 {
     public enum Result
     {
-        Failed = -1,
         Succeeded = 0,
-        Cancelled = 1,
     }
 
     public class UIApplication
@@ -115,10 +113,7 @@ namespace Autodesk.Revit.UI
     {
         public ExternalCommandData(UIApplication application)
         {
-            Application = application;
         }
-
-        public UIApplication Application { get; }
     }
 
     public interface IExternalCommand
@@ -128,21 +123,12 @@ namespace Autodesk.Revit.UI
 
     public interface IExternalCommandAvailability
     {
-        bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories);
     }
 
     public interface IExternalEventHandler
     {
         void Execute(UIApplication app);
         string GetName();
-    }
-
-    public enum ExternalEventRequest
-    {
-        Accepted,
-        Pending,
-        Denied,
-        TimedOut,
     }
 
     public class ExternalEvent
@@ -156,11 +142,7 @@ namespace Autodesk.Revit.UI
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 
-        public ExternalEventRequest Raise()
-        {
-            handler.Execute(UIApplication.Session);
-            return ExternalEventRequest.Accepted;
-        }
+        public void Raise() => handler.Execute(UIApplication.Session);
     }
 }
 
@@ -183,7 +165,6 @@ namespace Autodesk.Revit.UI.Selection
     {
         private List<ElementId> ids = new List<ElementId>();
 
-        public ICollection<ElementId> GetElementIds() => ids.ToList();
         public void SetElementIds(ICollection<ElementId> elementIds) => ids = elementIds.ToList();
     }
 }
@@ -192,9 +173,7 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode
     {
-        Automatic,
         Manual,
-        ReadOnly,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -202,9 +181,6 @@ namespace Autodesk.Revit.Attributes
     {
         public TransactionAttribute(TransactionMode mode)
         {
-            Mode = mode;
         }
-
-        public TransactionMode Mode { get; }
     }
 }
