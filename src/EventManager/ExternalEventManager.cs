@@ -35,11 +35,11 @@ namespace sydeTro.RevitPlugin.EventManager
             lock (syncLock)
             {
                 items.ToList().ForEach((X) => this.queueItems.Enqueue(X));
-                currentEvent.Raise();
-                // An empty Invoke blocks the caller until the dispatcher thread has processed it.
-                // It happens here while holding syncLock.
-                revitsDispacther.Invoke(new Action(() => { }));
             }
+            currentEvent.Raise();
+            // An empty Invoke blocks the caller until the dispatcher thread has processed it. It
+            // happens after syncLock is released, since Execute takes it on that thread.
+            revitsDispacther.Invoke(new Action(() => { }));
         }
 
         public void EnqueueItem(QueueItem item)

@@ -61,6 +61,7 @@ namespace sydeTro.RevitPlugin.MVVM
                 bitmap.StreamSource = assemblyBuildingImageClass.GetManifestResourceStream(resourceName);
                 bitmap.CacheOption = BitmapCacheOption.OnLoad; //is evaluated when begin is called, so the stream can be closed
                 bitmap.EndInit();
+                bitmap.StreamSource.Dispose();
                 image.Source = bitmap;
             }
             else // Resource wasn't found

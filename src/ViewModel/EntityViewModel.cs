@@ -37,7 +37,17 @@ namespace sydeTro.RevitPlugin.ViewModel
       syncContext = SynchronizationContext.Current;
 
 
-      Task.Factory.StartNew(() => this.LoadAvailableTypes());
+      Task.Factory.StartNew(() =>
+      {
+        try
+        {
+          this.LoadAvailableTypes();
+        }
+        catch (Exception Ex)
+        {
+          MessageBox.Show("Error : " + Ex.Message);
+        }
+      });
 
       layerCount = this.entity.ReferedEntities.Count();
 

@@ -68,13 +68,17 @@ namespace sydeTro.RevitPlugin.ViewModel
 
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        System.Windows.MessageBox.Show(string.Format("Error : {0}", ex.Message));
+                        // Leaves the download state, as closing the product does.
+                        ServiceLocator.Instance.Resolve<IApplicationState>().ChangeState(ApplicationState.ApplicationStateState.PortalActive);
                     }
                 }, null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(string.Format("Error : {0}", ex.Message));
             }
         }
 

@@ -60,7 +60,8 @@ namespace sydeTro.RevitPlugin.ViewModel
                     var filename_loc = filename;
                     if (e.Error != null)
                     {
-                        throw e.Error;
+                        MessageBox.Show(string.Format("Error : {0}", e.Error.Message));
+                        return;
                     }
 
                     LoadFileInRevit(filename_loc);

@@ -93,6 +93,7 @@ namespace sydeTro.RevitPlugin.Tests
             Assert.Equal(new DateTime(2027, 9, 1, 8, 30, 0), entity["stamp"]);
             Assert.Equal(new TimeSpan(1, 30, 0), entity["time"]);
             Assert.Equal("<p>Béton</p>", entity["description"]);
+            Assert.Null(new Entity(new EntityType { id = "bare" }, X => null)["real"]);
         }
 
         [Fact]

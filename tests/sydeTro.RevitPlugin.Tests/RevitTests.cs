@@ -42,7 +42,7 @@ namespace sydeTro.RevitPlugin.Tests
             });
 
             var created = (HostObjAttributes)result.Item1;
-            Assert.Equal("Générique_ 300 mm - Murbloc (Béton & Cie)", created.Name);
+            Assert.Equal("Générique_ 300 mm - Murbloc 200 (Béton & Cie)", created.Name);
             Assert.Equal("", result.Item2);
             Assert.Equal("MUR-BETON-200", created.LookupParameter("Id").AsString());
             Assert.Equal(3500 / 304.8, created.LookupParameter("Hauteur maximale").AsDouble(), 6);

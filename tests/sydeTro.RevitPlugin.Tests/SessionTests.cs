@@ -127,10 +127,13 @@ namespace sydeTro.RevitPlugin.Tests
         {
             store.StoreConfiguration(Remembered("paul", "porte2024"));
             var kept = new ConfigurationStore().GetConfiguration();
+            var file = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\sydeTro\\auth";
             Assert.Equal("paul", kept.UserName);
+            Assert.Equal("porte2024", kept.Password);
+            Assert.DoesNotContain("porte2024", System.IO.File.ReadAllText(file));
             Assert.True(kept.MemorisePassword);
 
-            System.IO.File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\sydeTro\\auth");
+            System.IO.File.Delete(file);
 
             Assert.Null(store.GetConfiguration().UserName);
         }

@@ -127,7 +127,7 @@ namespace sydeTro.RevitPlugin.Model.Catalog
                 string n = child.Ref;
                 // A child already registered is not downloaded again.
                 if (FetchXml(n) != null) continue;
-                AddEntityFromStreamWithId( downloadChild(n),n);        
+                using (var xml = downloadChild(n)) AddEntityFromStreamWithId(xml, n);
             }
         }
 

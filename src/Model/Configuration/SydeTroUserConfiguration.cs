@@ -4,7 +4,8 @@ namespace sydeTro.RevitPlugin.Model.Configuration
     {
         public string UserName { get; set; }
         /// <summary>
-        /// Password is held as a plain string alongside the user name.
+        /// Password is held as a plain string alongside the user name; ConfigurationStore encrypts
+        /// it in its file.
         /// </summary>
         public string Password { get; set; }
         public bool MemoriseUsername { get; set; }

@@ -212,6 +212,8 @@ namespace sydeTro.RevitPlugin.Model.Entities
         /// </summary>
         private static IEnumerable<BuiltInCategory> TranslateToCategory(this EntityTypeClass classification)
         {
+            // A missing classification or code matches nothing, as in IsClassifiedAs.
+            if (classification?.Value == null) return new List<BuiltInCategory>();
             classification.Value = classification.Value.Replace(".", "").Replace("sydeTro:", "");
 
             if (classifCache.ContainsKey(classification.Value) == false)

@@ -32,7 +32,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
             refersEntities.Where(X => X != null).ToList().ForEach(X => X.IsUsedAsLayer = true);
             refersEntities = refersEntities.OrderBy(X => X.LayerPosition).ToList();
 
-            properties = odthxEntity.properties.ToList();
+            properties = odthxEntity.properties?.ToList() ?? new List<PropertyType>();
             properties.Where(X => X.Items != null).Where(X => X.Items.Count() > 0).Where(X => rxParseDescriptionContent.IsMatch(X.Items[0].ToString())).ToList().ForEach(X => X.Items[0] = rxParseDescriptionContent.Match(X.Items[0].ToString()).Groups["content"].Value);
 
 
@@ -60,7 +60,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
         public EntityType Odthx { get { return entity; } }
         public string Id { get { return entity.id; } }
         public string Manufacturer { get { var v = this["frSupplierInformationOfTradeItem"]; return v == null ? null : XmlOverride.ReplaceSpecialChars(v.ToString()); } }
-        public string Brand { get { var v = this["TradeItemEntity"]; return v == null ? null : XmlOverride.ReplaceSpecialChars(v.ToString()); } }
+        public string Brand { get { var v = this["brandName"]; return v == null ? null : XmlOverride.ReplaceSpecialChars(v.ToString()); } }
         public string Name { get { return string.Format("{0}-{1}", this["frSupplierInformationOfTradeItem"], this["brandName"]); } }
         internal int LayerPosition { get { var v = this[LAYERPOSITION]; return v == null ? 0 : (int)(double)v; } }
 
@@ -350,7 +350,10 @@ namespace sydeTro.RevitPlugin.Model.Entities
                     var op = request.GetResponse();
                     var response = op as System.Net.HttpWebResponse;
                     if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                    {
+                        response.Dispose();
                         throw new Exception("unforeseen result");
+                    }
                     using (var stream = response.GetResponseStream())
                     {
                         System.IO.MemoryStream memory = new System.IO.MemoryStream();

@@ -54,11 +54,10 @@ namespace sydeTro.RevitPlugin.Model.Entities
 
         public static void MapRevitInternalProperties(this Entity entity, Element typeOrInstance)
         {
-            // The join uses the default string equality, which is case-sensitive, not the
-            // ignore-case comparer of FixedPropertySet. So a key that differs only in case passes
-            // IsKnowTypeProperty but is not mapped here.
+            // The join ignores case, as FixedPropertySet does, so every key that passes
+            // IsKnowTypeProperty is mapped here.
             var commonProps = (from tuple in entity.VisualProperties join dict in FixedPropertySet
-                              on tuple.Item1 equals dict.Key select new {Prop = tuple , Dict = dict }).ToList();
+                              on tuple.Item1.ToUpper() equals dict.Key.ToUpper() select new {Prop = tuple , Dict = dict }).ToList();
 
             foreach(var map in commonProps)
             {

@@ -142,7 +142,7 @@ namespace sydeTro.RevitPlugin.Model.Types
         {
             // Searches length units for one whose symbol label matches the unit text, ignoring
             // case, and returns null when none matches.
-            var type = UnitUtils.GetValidUnits(SpecTypeId.Length).Where(Z => Autodesk.Revit.DB.FormatOptions.GetValidSymbols(Z).Where(X => !ReferenceEquals(X, SymbolTypeId.Custom)).Any(Y => string.Equals(LabelUtils.GetLabelForUnit(Y), unit, StringComparison.OrdinalIgnoreCase))).FirstOrDefault();
+            var type = UnitUtils.GetValidUnits(SpecTypeId.Length).Where(Z => Autodesk.Revit.DB.FormatOptions.GetValidSymbols(Z).Where(X => !ReferenceEquals(X, SymbolTypeId.Custom)).Any(Y => string.Equals(LabelUtils.GetLabelForSymbol(Y), unit, StringComparison.OrdinalIgnoreCase))).FirstOrDefault();
             if (type == null) return null;
             return UnitUtils.ConvertToInternalUnits(value, type);
         }

@@ -30,7 +30,7 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
             return UnitUtils.GetValidUnits(unit)
                 .SelectMany(X => FormatOptions.GetValidSymbols(X)
                 .Where(Y => Y != SymbolTypeId.Custom),
-                (X, Y) => Tuple.Create(X, LabelUtils.GetLabelForUnit(Y)))
+                (X, Y) => Tuple.Create(X, LabelUtils.GetLabelForSymbol(Y)))
                 .ToList();
         }
     }

@@ -34,7 +34,7 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
                 var match = validUnits
                        .Where(Z => FormatOptions.GetValidSymbols(Z)
                            .Where(Y => Y != SymbolTypeId.Custom)
-                           .Where(Y => string.Equals(LabelUtils.GetLabelForUnit(Y), unit, StringComparison.OrdinalIgnoreCase))
+                           .Where(Y => string.Equals(LabelUtils.GetLabelForSymbol(Y), unit, StringComparison.OrdinalIgnoreCase))
                            .Count() > 0)
                        .Select(O => new { C = O })
                        .FirstOrDefault();
@@ -57,7 +57,7 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
                 var match = validUnits
                   .Where(Z => FormatOptions.GetValidSymbols(Z)
                       .Where(Y => Y != SymbolTypeId.Custom)
-                      .Where(Y => string.Equals(LabelUtils.GetLabelForUnit(Y).Replace('²', '2').Replace('³', '3'), unit, StringComparison.OrdinalIgnoreCase))
+                      .Where(Y => string.Equals(LabelUtils.GetLabelForSymbol(Y).Replace('²', '2').Replace('³', '3'), unit, StringComparison.OrdinalIgnoreCase))
                       .Count() > 0)
                   .Select(O => new { C = O })
                   .FirstOrDefault();

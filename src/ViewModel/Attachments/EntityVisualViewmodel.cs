@@ -56,12 +56,19 @@ namespace sydeTro.RevitPlugin.ViewModel.Attachments
 
 
             // Waits on a pool thread so the UI is not blocked; Path1 stays null until the queued
-            // item completes.
+            // item completes, and stays null when it fails.
             Task.Factory.StartNew(() =>
             {
-                item1.Completed.WaitOne();
-                item1.ReThrowIfNeeded();
-                context.Post((X) => Path1 = item1.Result, null);
+                try
+                {
+                    item1.Completed.WaitOne();
+                    item1.ReThrowIfNeeded();
+                    context.Post((X) => Path1 = item1.Result, null);
+                }
+                catch (Exception e)
+                {
+                    System.Windows.MessageBox.Show(string.Format("Error : {0}", e.Message));
+                }
             });
             
             // Set synchronously to the user's Downloads folder. Path3 is never assigned here and

@@ -40,9 +40,9 @@ namespace sydeTro.RevitPlugin.ViewModel.Filter
       category = ( elementType.Category.Parent == null ? elementType.Category : elementType.Category.Parent );
       name     = Category.Name;
 
-      // Types in a subcategory are grouped by parent category id; types directly in the category
+      // Types in a subcategory are grouped by subcategory id; types directly in the category
       // are grouped by family name.
-      var subs = elements.Where(X => X.Category.Parent != null).GroupBy(X => X.Category.Parent.Id.IntegerValue)
+      var subs = elements.Where(X => X.Category.Parent != null).GroupBy(X => X.Category.Id.IntegerValue)
                          .Select(X => new SubCategoryVm(X.ToList(), remoteFilter));        
       var fams = elements.Where(X => X.Category.Parent == null).GroupBy(X => X.FamilyName)
                          .Select(X => new FamilyVm(X.Key, X.ToList(), remoteFilter));        

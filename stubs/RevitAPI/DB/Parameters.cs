@@ -52,7 +52,7 @@ namespace Autodesk.Revit.DB
             if (StorageType != StorageType.Double) return false;
             var parsed = double.Parse(number, CultureInfo.InvariantCulture);
             if (spec == null) return unit.Length == 0 && Set(parsed);
-            var target = UnitUtils.GetValidUnits(spec).FirstOrDefault(X => unit.Length == 0 || FormatOptions.GetValidSymbols(X).Any(Y => Y != SymbolTypeId.Custom && string.Equals(LabelUtils.GetLabelForUnit(Y), unit, StringComparison.OrdinalIgnoreCase)));
+            var target = UnitUtils.GetValidUnits(spec).FirstOrDefault(X => unit.Length == 0 || FormatOptions.GetValidSymbols(X).Any(Y => Y != SymbolTypeId.Custom && string.Equals(LabelUtils.GetLabelForSymbol(Y), unit, StringComparison.OrdinalIgnoreCase)));
             return target != null && Set(UnitUtils.ConvertToInternalUnits(parsed, target));
         }
 

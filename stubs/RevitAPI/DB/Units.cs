@@ -105,7 +105,7 @@ namespace Autodesk.Revit.DB
         /// <summary>
         /// The text of a symbol id, e.g. "mm".
         /// </summary>
-        public static string GetLabelForUnit(ForgeTypeId symbolTypeId)
+        public static string GetLabelForSymbol(ForgeTypeId symbolTypeId)
         {
             if (!symbolTypeId.TypeId.StartsWith("symbol:") || symbolTypeId == SymbolTypeId.Custom)
                 throw new ArgumentException($"{symbolTypeId} has no label.");
