@@ -12,7 +12,7 @@ namespace sydeTro.RevitPlugin.EventManager
     class ExternalEventManager : IExternalEventHandler, IExternalEventManager
     {
         protected String name;
-        System.Windows.Threading.Dispatcher revitsDispacther = null;
+        System.Windows.Threading.Dispatcher revitsDispatcher = null;
         public AutoResetEvent NeedsExecution { get; set; }
         Queue<QueueItem> queueItems = null;
         readonly Object syncLock = new object();
@@ -24,7 +24,7 @@ namespace sydeTro.RevitPlugin.EventManager
         {
             // Captures the dispatcher of the constructing thread, which all later Invoke calls
             // target.
-            this.revitsDispacther = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            this.revitsDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             this.currentEvent = ExternalEvent.Create(this);
             this.name = name;
             this.queueItems = new Queue<QueueItem>();
@@ -39,7 +39,7 @@ namespace sydeTro.RevitPlugin.EventManager
             currentEvent.Raise();
             // An empty Invoke blocks the caller until the dispatcher thread has processed it. It
             // happens after syncLock is released, since Execute takes it on that thread.
-            revitsDispacther.Invoke(new Action(() => { }));
+            revitsDispatcher.Invoke(new Action(() => { }));
         }
 
         public void EnqueueItem(QueueItem item)
@@ -52,7 +52,7 @@ namespace sydeTro.RevitPlugin.EventManager
             currentEvent.Raise();
             // Invoke happens only if free is set within 1 ms, which means Execute is not draining
             // the queue. Otherwise the caller returns without waiting.
-            if(free.WaitOne(1))    revitsDispacther.Invoke(new Action(() => { }));
+            if(free.WaitOne(1))    revitsDispatcher.Invoke(new Action(() => { }));
         }
 
         public void Execute(UIApplication app)

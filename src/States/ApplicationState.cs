@@ -44,7 +44,7 @@ namespace sydeTro.RevitPlugin.States
         private AccessToken activeToken;
         private Portal activePortal;
         private string activeUser;
-        private string activePasssword;
+        private string activePassword;
         private List<Portal> availablePortals = new List<Portal>();
 
         #endregion Fields
@@ -277,13 +277,13 @@ namespace sydeTro.RevitPlugin.States
                 if (result.Item1 == HttpStatusCode.Unauthorized)
                 {
                     activeToken = null;
-                    activePasssword = string.Empty;
+                    activePassword = string.Empty;
                     activeUser = string.Empty;
                 }
                 if (result.Item1 == HttpStatusCode.Created)
                 {
                     activeToken = result.Item2;
-                    activePasssword = config.Password;
+                    activePassword = config.Password;
                     activeUser = config.UserName;
                     HandlePortalSelect();
                     return;
@@ -326,7 +326,7 @@ namespace sydeTro.RevitPlugin.States
 
                     activeToken = e.Token;
                     activeUser = loginvm.UserName;
-                    activePasssword = loginvm.Password;
+                    activePassword = loginvm.Password;
                     HandlePortalSelect();
                 }
                 else
@@ -336,7 +336,7 @@ namespace sydeTro.RevitPlugin.States
                     if (e.TryCount >= 3)
                     {
                         activeToken = null;
-                        activePasssword = string.Empty;
+                        activePassword = string.Empty;
                         activeUser = string.Empty;
                         HandleForceClose();
                     }
@@ -395,7 +395,7 @@ namespace sydeTro.RevitPlugin.States
         #region menu
 
         public string ActiveUser => activeUser;
-        public string ActivePassword => activePasssword;
+        public string ActivePassword => activePassword;
         public IEnumerable<Portal> AvailablePortals => availablePortals;
         public AccessToken ActiveToken => activeToken;
 
@@ -411,7 +411,7 @@ namespace sydeTro.RevitPlugin.States
                 AccessToken token = activeToken;
                 activeToken = null;
                 activeUser = string.Empty;
-                activePasssword = string.Empty;
+                activePassword = string.Empty;
                 HandleForceClose();
                 if (token != null)
                 {

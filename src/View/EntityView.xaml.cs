@@ -21,7 +21,7 @@ namespace sydeTro.RevitPlugin.View
         /// Only acts when DataContext is an EntityViewModel. Selecting a node that is not an Entity
         /// sets the detail entity to null, which clears it.
         /// </summary>
-        private void omicron_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void entityTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             EntityViewModel ctxt = DataContext as EntityViewModel;
             if (ctxt == null) return;

@@ -20,7 +20,7 @@ namespace sydeTro.RevitPlugin.View
         /// Only acts when DataContext is an InstanceTargetViewModel. A node that is not an Entity
         /// sets the detail entity to null.
         /// </summary>
-        private void omicron_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void entityTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             InstanceTargetViewModel ctxt = DataContext as InstanceTargetViewModel;
             if (ctxt == null)

@@ -267,7 +267,7 @@ namespace sydeTro.RevitPlugin.ViewModel
     {
       var types = selectedTypes.ToList();
 
-      QueueItemAction defferedAction = new QueueItemAction
+      QueueItemAction deferredAction = new QueueItemAction
       {
         ActionToExecute = (app) =>
         {
@@ -307,15 +307,15 @@ namespace sydeTro.RevitPlugin.ViewModel
 
       IExternalEventManager mgr = ServiceLocator.Instance.Resolve<IExternalEventManager>() as IExternalEventManager;
 
-      this.eventManager.EnqueueItem(defferedAction);
+      this.eventManager.EnqueueItem(deferredAction);
 
       Task.Factory.StartNew(() =>
       {
         try
         {
-          defferedAction.Completed.WaitOne(-1);
+          deferredAction.Completed.WaitOne(-1);
 
-          defferedAction.ReThrowIfNeeded();
+          deferredAction.ReThrowIfNeeded();
         }
         catch (Exception Ex)
         {

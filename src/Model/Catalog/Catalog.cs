@@ -74,7 +74,7 @@ namespace sydeTro.RevitPlugin.Model.Catalog
 
         public void AddEntityFromStream(Stream xml)
         {
-            var opendthx = OdthxSerialazation.LoadOdthx(xml);
+            var opendthx = OdthxSerialization.LoadOdthx(xml);
             if (opendthx.entities.Count() == 0) return;
             // Every entity in the file is registered under its own id. The first one becomes the
             // main entity, and its relations are replaced by references to all the others.
@@ -93,19 +93,19 @@ namespace sydeTro.RevitPlugin.Model.Catalog
 
         public void AddEntityFromStreamWithId(Stream xml, string id)
         {
-            var openndthx = OdthxSerialazation.LoadOdthx(xml);
-            if (openndthx.entities.Count() == 0) return;
+            var opendthx = OdthxSerialization.LoadOdthx(xml);
+            if (opendthx.entities.Count() == 0) return;
             // All entities are registered under the same id, and SyncXml keeps only the first. In
             // effect only entities[0] is recorded.
-            openndthx.entities.ToList().ForEach((X) => SyncXml(id, X));
-            Entity e = new Entity(openndthx.entities[0], (X) => FetchXml(X));
+            opendthx.entities.ToList().ForEach((X) => SyncXml(id, X));
+            Entity e = new Entity(opendthx.entities[0], (X) => FetchXml(X));
             AddEntity(e);
         }
 
 
         public void AddEntityFromStreamAutoDownload(Stream xml, Func<string, Stream> downloadChild)
         {
-            var opendthx = OdthxSerialazation.LoadOdthx(xml);
+            var opendthx = OdthxSerialization.LoadOdthx(xml);
             if (opendthx.entities.Count() == 0) return;
             EntityType entity = opendthx.entities[0];
             SyncXml(entity.id, entity);
@@ -113,13 +113,13 @@ namespace sydeTro.RevitPlugin.Model.Catalog
             // their own relations are not downloaded here.
             if (entity.relations.Count() > 0)
             {
-                RegisterChilderen(entity.relations, downloadChild);
+                RegisterChildren(entity.relations, downloadChild);
             }
             Entity e = new Entity(entity, (X) => FetchXml(X));
             AddEntity(e);
         }
 
-        private void RegisterChilderen(RelationType[] relations, Func<string, Stream> downloadChild)
+        private void RegisterChildren(RelationType[] relations, Func<string, Stream> downloadChild)
         {
             foreach(var child in relations)
             {

@@ -304,7 +304,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
         private Func<System.IO.Stream> GenerateDownloadFunction(MediaType media)
         {
             if (string.Equals(media.Format, "url", StringComparison.OrdinalIgnoreCase))
-                return GenerateDownlaodFunctionFromURL(media.Value.ToString());
+                return GenerateDownloadFunctionFromURL(media.Value.ToString());
 
             if(string.Equals(media.Format, "base64url", StringComparison.OrdinalIgnoreCase))
             {
@@ -319,7 +319,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
                         break;
                 }
                 var bytes = System.Convert.FromBase64String(mod);
-                return GenerateDownlaodFunctionFromURL(System.Text.Encoding.ASCII.GetString(bytes));
+                return GenerateDownloadFunctionFromURL(System.Text.Encoding.ASCII.GetString(bytes));
             }
 
             if (string.Equals(media.Format, "base64", StringComparison.OrdinalIgnoreCase))
@@ -335,7 +335,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
             throw new NotSupportedException();
         }
 
-        private Func<System.IO.Stream> GenerateDownlaodFunctionFromURL(string v)
+        private Func<System.IO.Stream> GenerateDownloadFunctionFromURL(string v)
         {
             return new Func<System.IO.Stream>(() =>
             {

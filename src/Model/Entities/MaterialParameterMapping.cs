@@ -52,7 +52,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
                 return true;
             else if (typedMaterialMapping.ContainsKey(property.key))
                 return true;
-            else if (MaterialLib.ForecedExclusion.Contains(property.key, StringComparer.OrdinalIgnoreCase))
+            else if (MaterialLib.ForcedExclusion.Contains(property.key, StringComparer.OrdinalIgnoreCase))
                 return true;
             else
                 return false;

@@ -16,7 +16,7 @@ namespace sydeTro.RevitPlugin.Model.Materials
         /// Layer keys that build the compound structure (thickness, function, position) instead of
         /// being written as material parameters.
         /// </summary>
-        public static IEnumerable<string> ForecedExclusion { get; } = new[] { "THICKNESS", "LayerFunction", "LAYERPOSITION" };
+        public static IEnumerable<string> ForcedExclusion { get; } = new[] { "THICKNESS", "LayerFunction", "LAYERPOSITION" };
 
         /// <summary>
         /// An existing material of that name is reused as it is; a new one gets the entity's

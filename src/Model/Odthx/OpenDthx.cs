@@ -116,7 +116,7 @@ namespace sydeTro.RevitPlugin.Model.Odthx
         public string Value { get; set; }
     }
 
-    public static class OdthxSerialazation
+    public static class OdthxSerialization
     {
         private static readonly XmlSerializer serializer = new XmlSerializer(typeof(opendthx));
 

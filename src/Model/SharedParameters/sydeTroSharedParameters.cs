@@ -17,7 +17,7 @@ namespace sydeTro.RevitPlugin.Model.SharedParameters
     {
         private const string sydeTro_PARAMETER_GROUP = "sydeTro";
 
-        private FileInfo physicalSharedParamersFile = null;
+        private FileInfo physicalSharedParametersFile = null;
         private FileInfo originalSharedParameterFile = null;
 
 
@@ -29,8 +29,8 @@ namespace sydeTro.RevitPlugin.Model.SharedParameters
             // Creates the folder if needed and removes any leftover file, so each session starts
             // with no scratch file.
             if (!filename.Directory.Exists) filename.Directory.Create();
-            physicalSharedParamersFile = filename;
-            if (physicalSharedParamersFile.Exists) physicalSharedParamersFile.Delete();
+            physicalSharedParametersFile = filename;
+            if (physicalSharedParametersFile.Exists) physicalSharedParametersFile.Delete();
         }
 
         protected virtual void Dispose(bool disposing)
@@ -68,7 +68,7 @@ namespace sydeTro.RevitPlugin.Model.SharedParameters
             {
                 // Restores the user's shared parameter file, or an empty name when none was set.
                 application.ControlledApplication.SharedParametersFilename = originalSharedParameterFile == null ? "" : originalSharedParameterFile.FullName;
-                if (physicalSharedParamersFile.Exists) physicalSharedParamersFile.Delete();
+                if (physicalSharedParametersFile.Exists) physicalSharedParametersFile.Delete();
             }
         }
 
@@ -83,7 +83,7 @@ namespace sydeTro.RevitPlugin.Model.SharedParameters
             finally
             {
                 application.ControlledApplication.SharedParametersFilename = originalSharedParameterFile == null ? "" : originalSharedParameterFile.FullName;
-                if (physicalSharedParamersFile.Exists) physicalSharedParamersFile.Delete();
+                if (physicalSharedParametersFile.Exists) physicalSharedParametersFile.Delete();
             }
         }
 
@@ -96,28 +96,28 @@ namespace sydeTro.RevitPlugin.Model.SharedParameters
             else
                 originalSharedParameterFile = new FileInfo(application.ControlledApplication.SharedParametersFilename);
 
-            physicalSharedParamersFile.Refresh();
-            if (!physicalSharedParamersFile.Exists)
+            physicalSharedParametersFile.Refresh();
+            if (!physicalSharedParametersFile.Exists)
             {
                 // Creates an empty file so there is a file for OpenSharedParameterFile to open.
-                using (var wr = physicalSharedParamersFile.Create())
+                using (var wr = physicalSharedParametersFile.Create())
                 {
                 }
             }
 
 
 
-            application.ControlledApplication.SharedParametersFilename = physicalSharedParamersFile.FullName;
+            application.ControlledApplication.SharedParametersFilename = physicalSharedParametersFile.FullName;
             return application.ControlledApplication.OpenSharedParameterFile();
         }
 
         private DefinitionGroup EnsuredatBIMSection(DefinitionFile definitions)
         {
             // The group is matched by name ignoring case and created when absent.
-            DefinitionGroup SSBdatBIMDefinitionsGroup = definitions.Groups.ToList().FirstOrDefault(X => string.Equals(X.Name, sydeTro_PARAMETER_GROUP, StringComparison.OrdinalIgnoreCase));
-            if (SSBdatBIMDefinitionsGroup == null)
-                SSBdatBIMDefinitionsGroup = definitions.Groups.Create(sydeTro_PARAMETER_GROUP);
-            return SSBdatBIMDefinitionsGroup;
+            DefinitionGroup definitionsGroup = definitions.Groups.ToList().FirstOrDefault(X => string.Equals(X.Name, sydeTro_PARAMETER_GROUP, StringComparison.OrdinalIgnoreCase));
+            if (definitionsGroup == null)
+                definitionsGroup = definitions.Groups.Create(sydeTro_PARAMETER_GROUP);
+            return definitionsGroup;
         }
     }
 }

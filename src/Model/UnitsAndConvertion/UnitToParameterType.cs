@@ -24,11 +24,11 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
             // Specs pair with ParameterTypes as in HasDisplayUnit. The first spec holding a
             // matching label wins, so the result follows the order GetAllSpecs returns.
             foreach (var kvpair1 in UnitUtils.GetAllSpecs()
-                   .Join(Enum.GetValues(typeof(ParameterType)).OfType<ParameterType>(), a => a.ToString().Replace("_", "").ToUpper(), b => $"UT{b.ToString().Replace("_", "").ToUpper()}", (a, b) => new { UnitTpe = a, ParameterTpe = b }))
+                   .Join(Enum.GetValues(typeof(ParameterType)).OfType<ParameterType>(), a => a.ToString().Replace("_", "").ToUpper(), b => $"UT{b.ToString().Replace("_", "").ToUpper()}", (a, b) => new { Spec = a, ParameterType = b }))
             {
                 //To get symbol valid and return ONLY symbol match we need
                 //To get CanHaveSymbol
-                var validUnits = UnitUtils.GetValidUnits(kvpair1.UnitTpe)
+                var validUnits = UnitUtils.GetValidUnits(kvpair1.Spec)
                        .Where(Z => FormatOptions.CanHaveSymbol(Z));
                 //Then from valid unit search all symbol and match with symbol
                 var match = validUnits
@@ -41,17 +41,17 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
 
                 if (match != null)
                 {
-                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair1.ParameterTpe, match.C));
+                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair1.ParameterType, match.C));
                     return _cache[unit];
                 }
             }
             //If not found, maybe it s due to the special character encoded for revit but present in system
             foreach (var kvpair2 in UnitUtils.GetAllSpecs()
-              .Join(Enum.GetValues(typeof(ParameterType)).OfType<ParameterType>(), a => a.ToString().Replace("_", "").ToUpper(), b => $"UT{b.ToString().Replace("_", "").ToUpper()}", (a, b) => new { UnitTpe = a, ParameterTpe = b }))
+              .Join(Enum.GetValues(typeof(ParameterType)).OfType<ParameterType>(), a => a.ToString().Replace("_", "").ToUpper(), b => $"UT{b.ToString().Replace("_", "").ToUpper()}", (a, b) => new { Spec = a, ParameterType = b }))
             {
                 //To get symbol valid and return ONLY symbol match we need
                 //To get CanHaveSymbol
-                var validUnits = UnitUtils.GetValidUnits(kvpair2.UnitTpe)
+                var validUnits = UnitUtils.GetValidUnits(kvpair2.Spec)
                   .Where(Z => FormatOptions.CanHaveSymbol(Z));
                 //Then from valid unit search all symbol and match with symbol
                 var match = validUnits
@@ -64,7 +64,7 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
 
                 if (match != null)
                 {
-                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair2.ParameterTpe, match.C));
+                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair2.ParameterType, match.C));
                     return _cache[unit];
                 }
             }
