@@ -37,17 +37,14 @@ namespace sydeTro.RevitPlugin.Ribbon
             {
                 var attribute = type.GetCustomAttributes(typeof(ButtonAttribute), true).OfType<ButtonAttribute>().First();
 
-                var type1 = type;
-                var assembly1 = assembly;
-
                 var panel = application.GetRibbonPanel(attribute.TabName, attribute.PanelName);
-                var button = (PushButton)panel.AddItem(new PushButtonData(attribute.Name, attribute.Text, assembly1.Location, type1.FullName));
+                var button = (PushButton)panel.AddItem(new PushButtonData(attribute.Name, attribute.Text, assembly.Location, type.FullName));
 
                 // The command class also serves as the availability class, but only when it
                 // implements IExternalCommandAvailability.
                 if (type.GetInterfaces().Any(Z => Z.Equals(typeof(IExternalCommandAvailability))))
                 {
-                    button.AvailabilityClassName = type1.FullName;
+                    button.AvailabilityClassName = type.FullName;
                 }
 
                 if (button == null)
@@ -58,9 +55,9 @@ namespace sydeTro.RevitPlugin.Ribbon
                 // Image names are looked up among this assembly's embedded resources. Empty names
                 // leave the button without that image.
                 if (!string.IsNullOrEmpty(attribute.LargeImage))
-                    button.LargeImage = ImageUtil.GetEmbeddedImageShortName(assembly1, attribute.LargeImage);
+                    button.LargeImage = ImageUtil.GetEmbeddedImageShortName(assembly, attribute.LargeImage);
                 if (!string.IsNullOrEmpty(attribute.Image))
-                    button.Image = ImageUtil.GetEmbeddedImageShortName(assembly1, attribute.Image);
+                    button.Image = ImageUtil.GetEmbeddedImageShortName(assembly, attribute.Image);
                 // The help location is treated as a CHM file path.
                 if (!string.IsNullOrWhiteSpace(attribute.HelpLocation))
                     button.SetContextualHelp(new ContextualHelp(ContextualHelpType.ChmFile, attribute.HelpLocation));

@@ -142,7 +142,7 @@ namespace sydeTro.RevitPlugin.States
                 IPortalProvider provider = ServiceLocator.Instance.Resolve<IPortalProvider>();
                 try
                 {
-                    List<Portal> s = provider.GetPortals(activeToken);
+                    provider.GetPortals(activeToken);
                     return true;
                 }
                 catch (Exception ex)
@@ -165,7 +165,7 @@ namespace sydeTro.RevitPlugin.States
                 IPortalProvider provider = ServiceLocator.Instance.Resolve<IPortalProvider>();
                 try
                 {
-                    List<Portal> portals = provider.GetPortals(activeToken);
+                    provider.GetPortals(activeToken);
                 }
                 catch (Exception ex)
                 {

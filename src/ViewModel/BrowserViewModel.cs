@@ -39,8 +39,8 @@ namespace sydeTro.RevitPlugin.ViewModel
             if (null != handler) handler(this, new DownloadEventArgs() { theEntity = entity, PreviousUrl = url });
         }
 
-        private string homeurl = string.Format("https://fh.portal.example/?odx=1&fulltree=1");
-        private string url = string.Format("https://fh.portal.example/?odx=1&fulltree=1");
+        private string homeurl = "https://fh.portal.example/?odx=1&fulltree=1";
+        private string url = "https://fh.portal.example/?odx=1&fulltree=1";
 
         private RelayCommand commandNavigateHome;
         private RelayCommand commandSelectPortal;
@@ -131,7 +131,7 @@ namespace sydeTro.RevitPlugin.ViewModel
         /// </summary>
         internal string GetTempFile()
         {
-            return string.Format(string.Format(@"{0}\sydeTro\Temp\{1}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), System.Guid.NewGuid()));
+            return string.Format(@"{0}\sydeTro\Temp\{1}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), System.Guid.NewGuid());
         }
 
         private static Regex rxIsOdthx = new Regex(@"^.*?filename\=""?(?<file>[^""]+?)\.xml.*?");

@@ -305,8 +305,6 @@ namespace sydeTro.RevitPlugin.ViewModel
         }
       };
 
-      IExternalEventManager mgr = ServiceLocator.Instance.Resolve<IExternalEventManager>() as IExternalEventManager;
-
       this.eventManager.EnqueueItem(deferredAction);
 
       Task.Factory.StartNew(() =>

@@ -56,15 +56,13 @@ namespace sydeTro.RevitPlugin.ViewModel
             Action<object, AsyncCompletedEventArgs> callback =
                 (sender, e) =>
                 {
-                    // local variables for closure
-                    var filename_loc = filename;
                     if (e.Error != null)
                     {
                         MessageBox.Show(string.Format("Error : {0}", e.Error.Message));
                         return;
                     }
 
-                    LoadFileInRevit(filename_loc);
+                    LoadFileInRevit(filename);
                 };
 
             return new AsyncCompletedEventHandler(callback);

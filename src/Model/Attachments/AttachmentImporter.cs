@@ -136,9 +136,8 @@ namespace sydeTro.RevitPlugin.Model.Attachments
                         {
                             app.ActiveUIDocument.Selection.SetElementIds(new List<ElementId>() { loaded.Id });
                             List<ElementId> Ids = loaded.GetFamilySymbolIds().ToList<ElementId>();
-                            List<Object> ToDelete = new List<object>();
                             // Only the ids that resolve to element types are kept.
-                            List<Autodesk.Revit.DB.ElementType> typessymbols = Ids.ToList().Select(X => app.ActiveUIDocument.Document.GetElement(X)).OfType<Autodesk.Revit.DB.ElementType>().ToList();
+                            List<Autodesk.Revit.DB.ElementType> typessymbols = Ids.Select(X => app.ActiveUIDocument.Document.GetElement(X)).OfType<Autodesk.Revit.DB.ElementType>().ToList();
                             foreach (var family in typessymbols)
                             {
                                 using (Transaction t2 = new Transaction(app.ActiveUIDocument.Document, $"Annotate {family.Name} "))

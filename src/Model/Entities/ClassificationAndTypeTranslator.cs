@@ -200,10 +200,7 @@ namespace sydeTro.RevitPlugin.Model.Entities
 
             // Distinct merges repeats both across classifications and within one code's list, and
             // the new list keeps callers from holding the cached instances.
-            var res = classifications.SelectMany(X => X.TranslateToCategory()).Distinct().ToList();
-
-
-            return res;
+            return classifications.SelectMany(X => X.TranslateToCategory()).Distinct().ToList();
         }
 
         /// <summary>
@@ -226,14 +223,14 @@ namespace sydeTro.RevitPlugin.Model.Entities
                 {
                     if (Enum.TryParse(classification.Value, out BuiltInCategory category))
                     {
-                        if (classification.Value.ToString() == category.ToString()) classifCache.Add(classification.Value, new List<BuiltInCategory> { category });
+                        if (classification.Value == category.ToString()) classifCache.Add(classification.Value, new List<BuiltInCategory> { category });
                         return classifCache[classification.Value];
                     }
                 }
 
                 var assembly = Assembly.GetAssembly(typeof(ClassificationAndTypeTranslator));
 
-                var stream = assembly.GetManifestResourceStream($"{assembly.GetName().Name}.{"Resources.classifications.csv"}");
+                var stream = assembly.GetManifestResourceStream($"{assembly.GetName().Name}.Resources.classifications.csv");
 
                 // When present, the embedded table fully replaces the prefab list, which is used
                 // only when the resource is missing. The resource is read again for every key not

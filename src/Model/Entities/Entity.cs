@@ -78,8 +78,6 @@ namespace sydeTro.RevitPlugin.Model.Entities
                 if (inner == null)
                     return null;
 
-                String ret = String.Empty;
-
                 if (inner.Items == null || inner.Items.Length == 0)
                     return null;
 

@@ -31,13 +31,11 @@ namespace sydeTro.RevitPlugin.Model.Types
         /// <returns></returns>
         private static string EnsuredatBIMInstanceParameters(this Entity entity, Element element, Autodesk.Revit.UI.UIApplication app)
         {
-            var _dAbObjectTypeProperties = ServiceLocator.Instance.Resolve<IdatBIMSharedParameters>();
-
             // "Id" is always bound first, as text.
             var parameters = new List<Tuple<string, ParameterType>>() { new Tuple<string, ParameterType>("Id", ParameterType.Text) };
 
             //before parameters edition, we need to check if those parameters are valid
-            var exlt = (entity.VisualProperties.Select(X =>
+            var visualParameters = (entity.VisualProperties.Select(X =>
             {
                 // A property without a unit becomes Text even when it is boolean. A real whose
                 // unit has no match also falls back to Text.
@@ -59,7 +57,7 @@ namespace sydeTro.RevitPlugin.Model.Types
             }))
                 .ToList();
 
-            parameters.AddRange(exlt);
+            parameters.AddRange(visualParameters);
 
             // all warning thrown by SetParameterInstanceBinding must be concatenated in a single message returned at the end
             var errors = new List<string>();
@@ -78,7 +76,7 @@ namespace sydeTro.RevitPlugin.Model.Types
             // Id is written without a unit.
             element.SetParameterValue("Id", entity.Id, null);
 
-            ((entity.VisualdatBIMProperties).ToList()).ForEach(X => element.SetParameterValue(X.Item2, entity[X.Item1], entity.GetOdthxProperty(X.Item1).unit));
+            entity.VisualdatBIMProperties.ToList().ForEach(X => element.SetParameterValue(X.Item2, entity[X.Item1], entity.GetOdthxProperty(X.Item1).unit));
 
             return string.Join(Environment.NewLine, errors);
         }

@@ -133,7 +133,7 @@ namespace sydeTro.RevitPlugin.Model.Types
             var value = entity["LayerFunction"];
             // A missing value, or one without a leading "[n]", falls back to Structure.
             if (value == null) return MaterialFunctionAssignment.Structure; //by default
-            var match = rxParseFunction.Match(((string)value));
+            var match = rxParseFunction.Match((string)value);
             if (!match.Success) return MaterialFunctionAssignment.Structure; //by default
             return (MaterialFunctionAssignment)int.Parse(match.Groups["number"].Value);
         }
@@ -177,7 +177,6 @@ namespace sydeTro.RevitPlugin.Model.Types
         /// </summary>
         private static string EnsuredatBIMTypeParameters(this Entity entity, Element element, Autodesk.Revit.UI.UIApplication app)
         {
-            var sharedparameters = ServiceLocator.Instance.Resolve<IdatBIMSharedParameters>();
             var parameters = new List<Tuple<string, ParameterType>> { new Tuple<string, ParameterType>("Id", ParameterType.Text) };
             var visualParameters = entity.VisualProperties.Select(X =>
             {
@@ -213,7 +212,6 @@ namespace sydeTro.RevitPlugin.Model.Types
             var ifcParameters = entity.IFCdatBIMProperties.ToList();
             if (ifcParameters.Count() > 0)
             {
-                var ifcShared = ServiceLocator.Instance.Resolve<IIFCSharedParameters>();
                 // All IFC bindings are made before any IFC value is written.
                 ifcParameters.ForEach(X => element.Category.SetIFCParameterTypeBinding(X, app));
                 ifcParameters.ForEach(X => element.SetParameterValue(X, entity[X], entity.GetOdthxProperty(X).unit));

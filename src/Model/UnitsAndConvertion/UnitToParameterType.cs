@@ -36,12 +36,11 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
                            .Where(Y => Y != SymbolTypeId.Custom)
                            .Where(Y => string.Equals(LabelUtils.GetLabelForSymbol(Y), unit, StringComparison.OrdinalIgnoreCase))
                            .Count() > 0)
-                       .Select(O => new { C = O })
                        .FirstOrDefault();
 
                 if (match != null)
                 {
-                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair1.ParameterType, match.C));
+                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair1.ParameterType, match));
                     return _cache[unit];
                 }
             }
@@ -59,12 +58,11 @@ namespace sydeTro.RevitPlugin.Model.UnitsAndConvertion
                       .Where(Y => Y != SymbolTypeId.Custom)
                       .Where(Y => string.Equals(LabelUtils.GetLabelForSymbol(Y).Replace('²', '2').Replace('³', '3'), unit, StringComparison.OrdinalIgnoreCase))
                       .Count() > 0)
-                  .Select(O => new { C = O })
                   .FirstOrDefault();
 
                 if (match != null)
                 {
-                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair2.ParameterType, match.C));
+                    _cache.Add(unit, new Tuple<ParameterType, ForgeTypeId>(kvpair2.ParameterType, match));
                     return _cache[unit];
                 }
             }

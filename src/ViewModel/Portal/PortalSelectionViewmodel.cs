@@ -89,9 +89,9 @@ namespace sydeTro.RevitPlugin.ViewModel.Portal
 
     private void SelectPortal(object x)
     {
-      var forcedType = x as Model.Portals.Portal;
-      if( forcedType == null ) return;
-      OnPortalSelected(forcedType);
+      var portal = x as Model.Portals.Portal;
+      if( portal == null ) return;
+      OnPortalSelected(portal);
     }
 
     #endregion

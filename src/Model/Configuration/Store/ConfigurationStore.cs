@@ -19,7 +19,7 @@ namespace sydeTro.RevitPlugin.Model.Configuration.Store
 
         public ConfigurationStore()
         {
-            configFile = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\sydeTro\\auth");
+            configFile = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\sydeTro\\" + USER_CONFIG_FILE);
             if (!configFile.Directory.Exists) configFile.Directory.Create();
         }
 
