@@ -13,7 +13,7 @@ using Xunit;
 namespace sydeTro.RevitPlugin.Tests
 {
     /// <summary>
-    /// Jobs 6 and 9: a downloaded product, its detail; and the catalogue rules they rest on.
+    /// A downloaded product, its detail; and the catalogue rules they rest on.
     /// </summary>
     public class ProductTests
     {

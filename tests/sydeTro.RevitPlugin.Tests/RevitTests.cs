@@ -19,7 +19,7 @@ using Xunit;
 namespace sydeTro.RevitPlugin.Tests
 {
     /// <summary>
-    /// Jobs 7, 8 and 10 on the Revit stand-in: types, rooms and attachments; and the material and
+    /// On the Revit stand-in: types, rooms and attachments; and the material and
     /// unit rules they rest on.
     /// </summary>
     public class RevitTests

@@ -13,7 +13,7 @@ using Xunit;
 namespace sydeTro.RevitPlugin.Tests
 {
     /// <summary>
-    /// Jobs 2, 3, 4, 11 and 12: opening the plug-in, signing in, choosing a portal, the settings,
+    /// Opening the plug-in, signing in, choosing a portal, the settings,
     /// following the active document; against the portal stand-in.
     /// </summary>
     public class SessionTests
